@@ -189,7 +189,8 @@ public class GameInstance
             ConstsSounds.instance.createPickupSound(Consts.instance.Entities.transform, 0.8f);
         LocalState.gold = gold_;
         //Tell other scripts that local player state has updated
-        OnLocalStateChange();
+        if(OnLocalStateChange != null)
+            OnLocalStateChange();
 
         //my player id (could possibly be set AFTER the game object/properties for the player update, so its twice attached to game object)
         if (myID != pId)
@@ -257,7 +258,8 @@ public class GameInstance
             me.text = truncateName(playerName, ranking)+"("+p.getInt("score")+") "+(ranking == 0 ? " | <color=red>#1</color>" : " | #"+ranking);
 
 
-            OnLocalStateChange(); //Tell other scripts that local player state has updated
+            if(OnLocalStateChange != null)
+                OnLocalStateChange(); //Tell other scripts that local player state has updated
 
             // The first position after joining is applied at once so the camera does not glide in
             // from (0,0).

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Advertisements;
 using Random = UnityEngine.Random;
 
 public class Networking {

@@ -113,6 +113,9 @@ public class TileSetter : MonoBehaviour
 
         Tilemap LandTileMap = objLand.GetComponent<Tilemap>();
         Tilemap WaterTileMap = objWater.GetComponent<Tilemap>();
+        // Layers come from the pool and may still hold an earlier island's tiles.
+        LandTileMap.ClearAllTiles();
+        WaterTileMap.ClearAllTiles();
 
         // Sorting orders stack water under land, and land under walls (2).
         WaterTileMap.GetComponent<TilemapRenderer>().sortingOrder = 0;
@@ -129,6 +132,7 @@ public class TileSetter : MonoBehaviour
             objWalls = GamePrefabBatcher.GetInstance(tileLayerPrefab, tileLayerParent, pos);
             objWalls.name = "WallsLayer" + "_" + ID;
             WallsTileMap = objWalls.GetComponent<Tilemap>();
+            WallsTileMap.ClearAllTiles();
 
             // walls is passed only here. Two-layer sets keep walls null, which DestroySet checks.
             CurrentTile = new TileSet(ID, objWater, objLand, objWalls);
