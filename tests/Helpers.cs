@@ -158,6 +158,7 @@ static class Run
     public static void scene()
     {
         Scene.Build();
+        Networking.gi = null;
         GameInstance.reportedPacketError = false;
         GameInstance.playing = false;
         GameInstance.shouldAcceptNewPlayerPosition = true;
