@@ -24,8 +24,9 @@ public class PlayerInfo : MonoBehaviour
     {
         lastDamageBuffer = 0;
         isColliding = false;
-        transform.Find("Ship").GetComponent<entitySmoothingScript>().reset();
-        transform.Find("Ship").eulerAngles = new Vector3(0, 0, 0);
+        Transform ship = transform.Find("Ship");
+        ship.GetComponent<entitySmoothingScript>().reset();
+        ship.eulerAngles = new Vector3(0, 0, 0);
         transform.Find("Debris").GetComponent<ParticleSystem>().particleCount = 0;
     }
 

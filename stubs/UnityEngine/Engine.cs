@@ -39,7 +39,7 @@ namespace UnityEngine
         // Clears the scene, the coroutines, the time and the saved settings, for a new scene.
         public static void Reset()
         {
-            foreach (GameObject g in GameObject.all.ToList())
+            foreach (GameObject g in roots.ToList())
                 g.destroy();
             coroutines.Clear();
             Time.time = 0;
