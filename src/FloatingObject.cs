@@ -11,6 +11,8 @@ public class FloatingObject : MonoBehaviour
     private TextMesh tm;
     private MeshRenderer mr;
     private List<SpriteRenderer> tiles = new List<SpriteRenderer>();
+    // The prefab's colors, so visibility scales from them instead of compounding on each call.
+    private Color peopleBase, cannonBase, poleBase, boatBase;
 
     
     // Use this for initialization
@@ -28,6 +30,7 @@ public class FloatingObject : MonoBehaviour
     void Awake()
     {
         Start();
+        peopleBase = People.color; cannonBase = Cannon.color; poleBase = Pole.color; boatBase = Boat.color;
         tm.text = "" + 0 + "";
         
         var mr = tm.gameObject.GetComponent<MeshRenderer>();
@@ -64,15 +67,15 @@ public class FloatingObject : MonoBehaviour
             tile.color = scaleColor(color, scale);
         }
 
-        var peopleColor = People.color;
+        var peopleColor = peopleBase;
         People.color = scaleColor(peopleColor, scale);
-        var cannonColor = Cannon.color;
+        var cannonColor = cannonBase;
         Cannon.color = scaleColor(cannonColor, scale);
-        var fistColor = People.color;
+        var fistColor = peopleBase;
         People.color = scaleColor(fistColor, scale);
-        var poleColor = Pole.color;
+        var poleColor = poleBase;
         Pole.color = scaleColor(poleColor, scale);
-        var boatColor = Boat.color;
+        var boatColor = boatBase;
         Boat.color = scaleColor(boatColor, scale);
 
         // The amount label is shown only at full visibility.

@@ -22,7 +22,8 @@ public class GameInstance
     public List<int> Players = new List<int>(); //Stores the id of every game object that is a player
 
     // This is only useful if we need to get packets after a break - otherwise the server needs to know where we are
-    static List<byte[]> recievedPackets = new List<byte[]>(); // all packets recieved thus far if we need them for debugging
+    static List<byte[]> recievedPackets = new List<byte[]>(); // the last packets recieved if we need them for debugging
+    const int maxKeptPackets = 100; // older packets are dropped so a long session does not grow memory
 
     // Adds function handlers for despawn and updating entities
     public delegate void _OnEntityDespawn(int id, Properties p);
@@ -483,8 +484,9 @@ public class GameInstance
             onPlayerStateChange(p);
         }
 
-        // For a "Ball" no object is created in OnEntitySpawnAction, so go can be null here.
-        if (entityTypeName.Equals("Ship") || entityTypeName.Equals("BotShip") || entityTypeName.Equals("Ball"))
+        // For a "Ball" no object is created in OnEntitySpawnAction, so go can be null here and
+        // the update is skipped.
+        if ((entityTypeName.Equals("Ship") || entityTypeName.Equals("BotShip") || entityTypeName.Equals("Ball")) && go != null)
         {
             onShipStateChange(go, p, id, true);
         }
@@ -632,7 +634,9 @@ public class GameInstance
         if (length < 0 || (stream.CanSeek && length > stream.Length - stream.Position))
             throw new System.FormatException("Invalid packet length " + length);
         byte[] fullBytes = reader.ReadBytes(length);
-        // Every packet is kept so that reportPacketError can send the whole history.
+        // The last maxKeptPackets packets are kept so that reportPacketError can send them.
+        if (recievedPackets.Count >= maxKeptPackets)
+            recievedPackets.RemoveAt(0);
         recievedPackets.Add(fullBytes);
         return new BitBuffer(new System.IO.BinaryReader(new System.IO.MemoryStream(fullBytes)));
     }

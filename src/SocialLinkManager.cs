@@ -136,9 +136,10 @@ public class SocialLinkManager : MonoBehaviour
     /// </summary>
     System.Collections.IEnumerator delayedShare()
     {
-        PlayerPrefs.Save();
         yield return new WaitForSeconds(3f);
         PlayerPrefs.SetInt("hasUnlockedWeb", 1);
+        // Saved after the flag is set, so the unlock is kept if the app is killed.
+        PlayerPrefs.Save();
         SkinManager.instance.unlockSkins();
     }
 

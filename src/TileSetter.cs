@@ -319,7 +319,7 @@ public class TileSetter : MonoBehaviour
                     }
 
                     // Walsl
-                    if (ContainsBuildings[0] && tile > 1) // there is a wall tile addition to add
+                    if ((ContainsBuildings[0] || ContainsBuildings[1]) && tile > 1) // there is a wall tile addition to add
                     {
                         // down 1
                         bool upW = siblings[0] > 1, rightW = siblings[1] > 1, downW = siblings[2] > 1, leftW = siblings[3] > 1, upLeftW = siblings[4] > 1, upRightW = siblings[5] > 1, downRightW = siblings[6] > 1, downLeftW = siblings[7] > 1;
@@ -327,8 +327,8 @@ public class TileSetter : MonoBehaviour
                         if(!leftW && !rightW && upW && downW)
                         {
                             // Wall neighbours are those with a value above 1. Walls are drawn only
-                            // when the grid holds at least one 2, which also means WallsTileMap
-                            // was created. Cells with three or four wall neighbours match no
+                            // when the grid holds a 2 or a 3, the same test that created
+                            // WallsTileMap. Cells with three or four wall neighbours match no
                             // branch and get no wall piece. On a straight run, a value above 2
                             // picks piece 11 or 12 instead of 0 or 1.
                             if (tile > 2)

@@ -49,6 +49,17 @@ public class EntityTests
         Assert.Equal(24, bot.transform.position.x, 2);
         Assert.Equal(2 * Mathf.Rad2Deg, bot.transform.Find("Ship").eulerAngles.z, 2);
         Assert.Equal(new Vector3(10, 5, 0), me.transform.position);
+
+        // A Ball has no object, so its update is skipped with no error.
+        var balls = new Packets("Ball position:7");
+        GameInstance ballGame = balls.game();
+        var errors = new System.IO.StringWriter();
+        System.IO.TextWriter old = System.Console.Error;
+        System.Console.SetError(errors);
+        balls.send(ballGame, (3, "Ball", new object[] { "position", new[] { 1f, 1f } }));
+        balls.send(ballGame, (3, null, new object[] { "position", new[] { 1f, 1f } }));
+        System.Console.SetError(old);
+        Assert.Equal("", errors.ToString());
     }
 
     [Fact]
@@ -77,9 +88,12 @@ public class EntityTests
         Assert.Equal("5", text(food, "Amount"));
         Assert.False(food.transform.Find("Amount").gameObject.activeSelf);
         Assert.Equal(0.36f, food.transform.Find("Tiles").GetChild(0).GetComponent<SpriteRenderer>().color.a, 4);
+        SpriteRenderer people = food.transform.Find("People").GetComponent<SpriteRenderer>(), boat = food.transform.Find("Boat").GetComponent<SpriteRenderer>();
+        Assert.Equal(boat.color, people.color);
 
         packets.send(g, (3, null, new object[] { "timeBeforeReady", 0.5f }));
         Assert.True(food.transform.Find("Amount").gameObject.activeSelf);
+        Assert.Equal((Color.white, Color.white), (people.color, boat.color));
     }
 
     [Fact]
@@ -148,6 +162,8 @@ public class EntityTests
 
         packets.send(g, (6, "despawn", null));
         Assert.False(land.gameObject.activeSelf);
+        TileSetter.instance.buildLandAt(10, new Vector2(0, 0), walled.Select(x => new byte[] { 1, 3, 3, 3, 1 }).ToArray());
+        Assert.Equal(4, islands.Find("WallsLayer_10").GetComponent<Tilemap>().tileCount);
     }
 
     [Fact]

@@ -106,10 +106,14 @@ public class ProtocolTests
         var packets = new Packets("Thing n:2");
         var filler = new Packets(Enumerable.Range(0, 12).Select(i => "Type" + i + " somewhatLongName:2").ToArray());
         var bad = new Bits().put(1, 1).put(16, 1).put(32, 1).put(16, 77);
+        GameInstance longPlay = packets.game();
+        for (int i = 0; i < 150; i++)
+            packets.send(longPlay);
         using var stop = new CancellationTokenSource();
         List<byte[]> sent = Run.server(stop, filler.definitions(), bad);
         Run.until(() => { lock (sent) return sent.Any(m => m[0] == Networking.s_packetFinish); });
         var recieved = (List<byte[]>)typeof(GameInstance).GetField("recievedPackets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.Equal(100, recieved.Count);
         var whole = new List<byte> { Networking.s_packetError };
         whole.AddRange(BitConverter.GetBytes(recieved.Count));
         foreach (byte[] packet in recieved)
