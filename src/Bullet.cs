@@ -80,14 +80,12 @@ public class Bullet : MonoBehaviour {
 
         var scale = colorFromVisibility(percentage);
 
-        var color = sr.color;
         // Scaling multiplies the current color, so repeated calls below full visibility compound
         // the fade.
-        sr.color = scaleColor(color, scale);
+        sr.color = scaleColor(sr.color, scale);
 
         var tr = transform.GetChild(0).GetComponent<TrailRenderer>();
-        var startColor = tr.startColor;
-        tr.startColor = scaleColor(startColor, scale);
+        tr.startColor = scaleColor(tr.startColor, scale);
         var endColor = tr.endColor;
         endColor = scaleColor(endColor, scale);
         // The trail's tail is kept fully transparent regardless of scale.

@@ -31,14 +31,13 @@ public class FloatingObject : MonoBehaviour
     {
         Start();
         peopleBase = People.color; cannonBase = Cannon.color; poleBase = Pole.color; boatBase = Boat.color;
-        tm.text = "" + 0 + "";
+        tm.text = "0";
         
         var mr = tm.gameObject.GetComponent<MeshRenderer>();
         mr.sortingLayerName = "Player";
         mr.sortingOrder = 50;
     
-        var obj = transform.Find("Tiles");
-        tiles.AddRange(obj.GetComponentsInChildren<SpriteRenderer>());
+        tiles.AddRange(transform.Find("Tiles").GetComponentsInChildren<SpriteRenderer>());
     }
 
     Vector4 colorFromVisibility(float percentage)
@@ -67,16 +66,10 @@ public class FloatingObject : MonoBehaviour
             tile.color = scaleColor(color, scale);
         }
 
-        var peopleColor = peopleBase;
-        People.color = scaleColor(peopleColor, scale);
-        var cannonColor = cannonBase;
-        Cannon.color = scaleColor(cannonColor, scale);
-        var fistColor = peopleBase;
-        People.color = scaleColor(fistColor, scale);
-        var poleColor = poleBase;
-        Pole.color = scaleColor(poleColor, scale);
-        var boatColor = boatBase;
-        Boat.color = scaleColor(boatColor, scale);
+        People.color = scaleColor(peopleBase, scale);
+        Cannon.color = scaleColor(cannonBase, scale);
+        Pole.color = scaleColor(poleBase, scale);
+        Boat.color = scaleColor(boatBase, scale);
 
         // The amount label is shown only at full visibility.
         if (scale == Vector4.one)

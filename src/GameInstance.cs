@@ -687,7 +687,7 @@ public class GameInstance
             // For each entity in packet
             for(int entityIndex = 0; entityIndex < entityCount; entityIndex++) {
                 bool spawned = false; //Has this entity been spawned this frame
-                short entityType = (short)-1; // type of the entity, only read when it is spawned
+                short entityType = -1; // type of the entity, only read when it is spawned
 
                 // Record layout: 32-bit id; if the id is unknown, a 16-bit type id follows; if it
                 // is known, one bit says whether it despawns; unless it despawns, the bit deltas

@@ -56,12 +56,6 @@ public class MobileFireButton : MonoBehaviour
     /// <param name="percentage"></param>
     public void updateRotation( float percentage )
     {
-        //turn minAngle into 0 degrees -------------      
-        float mappedMax = Mathf.Abs( minAngle ) - Mathf.Abs( maxAngle );
-
-
-        float rotDir = clockwise ? -1 : 1;
-
         // fillAmount = 1 - percentage: 0 gives a full ring, 0.25 gives 0.75, and 1 gives an empty
         // ring.
         radial.fillAmount = 1 - percentage;

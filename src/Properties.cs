@@ -443,22 +443,22 @@ public class Properties
     }
     static int intOrDefault(System.Object v)
     {
-        return (v == null) ? (int)0 : (int)v;
+        return (v == null) ? 0 : (int)v;
     }
     static float floatOrDefault(System.Object v)
     {
-        return (v == null) ? (float)0f : (float)v;
+        return (v == null) ? 0f : (float)v;
     }
     static Vector2 vector2OrDefault(System.Object v)
     {
-        return (v == null) ? (Vector2)new Vector2(0f, 0f) : (Vector2)v;
+        return (v == null) ? new Vector2(0f, 0f) : (Vector2)v;
     }
 
     static float vector2OrDefault(System.Object v, int index)
     {
         if (v == null)
         {
-            return (float)0f;
+            return 0f;
         }
         var val = (Vector2)v;
         return index == 0 ? val.x : val.y;
@@ -466,14 +466,14 @@ public class Properties
 
     static Vector3 vector3OrDefault(System.Object v)
     {
-        return (v == null) ? (Vector3)new Vector3(0f, 0f, 0f) : (Vector3)v;
+        return (v == null) ? new Vector3(0f, 0f, 0f) : (Vector3)v;
     }
     
     static float vector3OrDefault(System.Object v, int index)
     {
         if (v == null)
         {
-            return (float)0f;
+            return 0f;
         }
         var val = (Vector3)v;
         return index == 0 ? val.x : index == 1 ? val.y : val.z;
@@ -501,38 +501,32 @@ public class Properties
 
     public string getString(string propertyName)
     {
-        var val = stringOrDefault(properties[pc.NameToIndex(propertyName)]);
-        return val;
+        return stringOrDefault(properties[pc.NameToIndex(propertyName)]);
     }
 
     public byte getByte(string propertyName)
     {
-        var val = byteOrDefault(properties[pc.NameToIndex(propertyName)]);
-        return val;
+        return byteOrDefault(properties[pc.NameToIndex(propertyName)]);
     }
 
     public short getShort(string propertyName)
     {
-        var val = shortOrDefault(properties[pc.NameToIndex(propertyName)]);
-        return val;
+        return shortOrDefault(properties[pc.NameToIndex(propertyName)]);
     }
 
     public int getInt(string propertyName)
     {
-        var val = intOrDefault(properties[pc.NameToIndex(propertyName)]);
-        return val;
+        return intOrDefault(properties[pc.NameToIndex(propertyName)]);
     }
 
     public float getFloat(string propertyName)
     {
-        var val = floatOrDefault(properties[pc.NameToIndex(propertyName)]);
-        return val;
+        return floatOrDefault(properties[pc.NameToIndex(propertyName)]);
     }
 
     public Vector2 getVector2(string propertyName)
     {
-        var val = vector2OrDefault(properties[pc.NameToIndex(propertyName)]);
-        return val;
+        return vector2OrDefault(properties[pc.NameToIndex(propertyName)]);
     }
 
     public Vector3 getVector2AsVector3(string propertyName)
@@ -549,8 +543,7 @@ public class Properties
 
     public Vector3 getVector3(string propertyName)
     {
-        var val = vector3OrDefault(properties[pc.NameToIndex(propertyName)]);
-        return val;
+        return vector3OrDefault(properties[pc.NameToIndex(propertyName)]);
     }
 
     public bool getBoolean(string propertyName)
@@ -561,25 +554,21 @@ public class Properties
         {
             return false;
         }
-        var val = booleanOrDefault(properties[index]);
-        return val;
+        return booleanOrDefault(properties[index]);
     }
 
     public byte[] getByteArray(string propertyName)
     {
-        var val = byteArrayOrDefault(properties[pc.NameToIndex(propertyName)]);
-        return val;
+        return byteArrayOrDefault(properties[pc.NameToIndex(propertyName)]);
     }
 
     public int[] getIntArray(string propertyName)
     {
-        var val = intArrayOrDefault(properties[pc.NameToIndex(propertyName)]);
-        return val;
+        return intArrayOrDefault(properties[pc.NameToIndex(propertyName)]);
     }
 
     public bool[] getBoolArray(string propertyName)
     {
-        var val = boolArrayOrDefault(properties[pc.NameToIndex(propertyName)]);
-        return val;
+        return boolArrayOrDefault(properties[pc.NameToIndex(propertyName)]);
     }
 }

@@ -413,7 +413,7 @@ public class TileSetter : MonoBehaviour
             {
                 if (col == 2) // tile buildings
                 {
-                    results[0] = true; ;
+                    results[0] = true;
                 } else if (col == 3) // wall buildings
                 {
                     results[1] = true;
