@@ -22,7 +22,7 @@ public class GameInstance
     public List<int> Players = new List<int>(); //Stores the id of every game object that is a player
 
     // This is only useful if we need to get packets after a break - otherwise the server needs to know where we are
-    static List<byte[]> recievedPackets = new List<byte[]>(); // the last packets recieved if we need them for debugging
+    static List<byte[]> receivedPackets = new List<byte[]>(); // the last packets recieved if we need them for debugging
     const int maxKeptPackets = 100; // older packets are dropped so a long session does not grow memory
 
     // Adds function handlers for despawn and updating entities
@@ -88,34 +88,34 @@ public class GameInstance
             // the arrays are sized from it.
             if (len < 0 || len > bb.remaining())
                 throw new System.FormatException("Invalid property count " + len + " for type " + typeName);
-            byte[] values = new byte[len]; //types
-            byte[] values2 = new byte[len]; //bitsneeded
-            string[] values3 = new string[len]; //names
-            object[] values4 = new object[len]; //copy of defaults
+            byte[] types = new byte[len];
+            byte[] bitsNeeded = new byte[len];
+            string[] propertyNames = new string[len];
+            object[] defaultValues = new object[len]; //copy of defaults
 
             //Actually get our properties
             for (int i = 0; i < len; i++)
             {
-                values[i] = bb.readByte(8);  //type
-                values2[i] = (byte)bb.getByte(); //bits for bitdeltas
-                values3[i] = bb.readString();//name
+                types[i] = bb.readByte(8);  //type
+                bitsNeeded[i] = (byte)bb.getByte(); //bits for bitdeltas
+                propertyNames[i] = bb.readString();//name
 
-                values4[i] = Properties.getDefault(values[i]); //default value
+                defaultValues[i] = Properties.getDefault(types[i]); //default value
                 // A single flag per property tells whether a default value from the packet
                 // follows; without it the type's built-in default is kept.
                 if(bb.get() == 1)
                 {
                     //default value ovewrite!
-                    values4[i] = Properties.getValue(values[i], bb, values2[i]);
+                    defaultValues[i] = Properties.getValue(types[i], bb, bitsNeeded[i]);
                 }
 
-                entityDump += "\t" + values[i] + "\t" + values2[i] + "\t\t" + values3[i] + "\n";
+                entityDump += "\t" + types[i] + "\t" + bitsNeeded[i] + "\t\t" + propertyNames[i] + "\n";
             }
 
             entityDump += "\n";
 
             //Add a singular configuration to our set of configurations
-            PropertyClassification p = new PropertyClassification((short)entityType, values, values2, values3, typeName, values4);
+            PropertyClassification p = new PropertyClassification((short)entityType, types, bitsNeeded, propertyNames, typeName, defaultValues);
             // Add throws on a duplicate type name, which stops the whole definition read.
             configMap.Add(typeName, p); //index by type name
             configMapInt.Add(entityType, p); //index by type id
@@ -368,7 +368,7 @@ public class GameInstance
             info.Reset();
 
             // Add throws if this id already has an object, and the exception is caught and logged
-            // by nextFrame2.
+            // by readFrame.
             gameObjects.Add(id, go);
             onShipStateChange(go, p, id, false);
         }
@@ -431,16 +431,16 @@ public class GameInstance
             if (tiles == null || islandSize < 0 || (long)islandSize * islandSize > tiles.Length)
                 throw new System.FormatException("Island size " + islandSize + " does not match its tile data");
 
-            byte[][] tiles2 = new byte[p.getInt("size")][];
+            byte[][] grid = new byte[p.getInt("size")][];
 
             for(int i=0; i<p.getInt("size"); i++)
             {
-                tiles2[i] = new byte[p.getInt("size")];
+                grid[i] = new byte[p.getInt("size")];
                 for (int i2=0; i2<p.getInt("size"); i2++)
                 {
                     // Tiles arrive column-major, so tile (i, i2) is read at i2*size + i. For size
-                    // 3, tiles2[2][1] comes from tiles[1*3 + 2] = tiles[5].
-                    tiles2[i][i2] = (byte) ((tiles[i2*p.getInt("size") + i]) ? 1 : 0);
+                    // 3, grid[2][1] comes from tiles[1*3 + 2] = tiles[5].
+                    grid[i][i2] = (byte) ((tiles[i2*p.getInt("size") + i]) ? 1 : 0);
                 }
             }
 
@@ -449,7 +449,7 @@ public class GameInstance
             // corner. For size 10 at (50, 20) the corner is (45, 15).
             tmp = tmp - new Vector3((float)p.getInt("size") / 2, (float)p.getInt("size") / 2, 0);
 
-            TileSetter.instance.buildLandAt(id, tmp, tiles2);
+            TileSetter.instance.buildLandAt(id, tmp, grid);
         }
         if (entityTypeName.Equals("Leaderboard"))
         {
@@ -581,7 +581,7 @@ public class GameInstance
         {
             // Islands are kept by TileSetter, not in gameObjects, so they are removed there and
             // the function returns.
-            TileSetter.instance.destoryTileSet(id);
+            TileSetter.instance.destroyTileSet(id);
             return;
         }
 
@@ -635,16 +635,16 @@ public class GameInstance
             throw new System.FormatException("Invalid packet length " + length);
         byte[] fullBytes = reader.ReadBytes(length);
         // The last maxKeptPackets packets are kept so that reportPacketError can send them.
-        if (recievedPackets.Count >= maxKeptPackets)
-            recievedPackets.RemoveAt(0);
-        recievedPackets.Add(fullBytes);
+        if (receivedPackets.Count >= maxKeptPackets)
+            receivedPackets.RemoveAt(0);
+        receivedPackets.Add(fullBytes);
         return new BitBuffer(new System.IO.BinaryReader(new System.IO.MemoryStream(fullBytes)));
     }
 
     public void debugBroken(BitBuffer bb) {
         debugEntities = true;
         runDelegates = false;
-        nextFrame2(bb);
+        readFrame(bb);
         debugEntities = false;
         runDelegates = true;
     }
@@ -655,7 +655,7 @@ public class GameInstance
         // same time.
         lock (this)
         {
-            nextFrame2(binaryReaderToBitBuffer(reader));
+            readFrame(binaryReaderToBitBuffer(reader));
         }
     }
 
@@ -674,11 +674,11 @@ public class GameInstance
         if(reportedPacketError)
             return;
         reportedPacketError = true;
-        print("Reporting "+recievedPackets.Count() + " packets");
-        Networking.reportPacketError(recievedPackets);
+        print("Reporting "+receivedPackets.Count() + " packets");
+        Networking.reportPacketError(receivedPackets);
     }
 
-    private void nextFrame2(BitBuffer bb) {
+    private void readFrame(BitBuffer bb) {
         debugPrint("Start of packet");
         // If at least one bit follows, parse at least more frame
         if(bb.readInt(1) == 1) {

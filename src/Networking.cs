@@ -9,7 +9,7 @@ using Random = UnityEngine.Random;
 
 public class Networking {
 	public static string MainServerURL = "game-server.example";
-	public static string servversTxtPath = "servers.txt";
+	public static string serversTxtPath = "servers.txt";
 	public static int port = 5003;
 	List<string> ips = new List<string>();
 	public delegate void _ConnectedStatus(bool connected);

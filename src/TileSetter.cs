@@ -5,7 +5,7 @@ using UnityEngine.Tilemaps;
 
 /// <summary>
 /// Builds each island as a water layer, a land layer and, when the grid holds building values, a
-/// walls layer. The layers are kept by island ID so destoryTileSet can remove them.
+/// walls layer. The layers are kept by island ID so destroyTileSet can remove them.
 /// </summary>
 public class TileSetter : MonoBehaviour
 {
@@ -80,7 +80,7 @@ public class TileSetter : MonoBehaviour
     /// Destroys the Islands Tile
     /// </summary>
     /// <param name="ID"></param>
-    public void destoryTileSet(int ID)
+    public void destroyTileSet(int ID)
     {
         // An unknown ID matches nothing, so nothing is destroyed or removed.
         TileSet set;
@@ -171,12 +171,12 @@ public class TileSetter : MonoBehaviour
                 {
                     byte[] siblings = hasSiblings(siblingsInArray( x, y, tiles ) );//the box (if there is at least one) that we need to get the result as a water tile
 
-                    // emptyCount returns the number of cells with value 1 or more in the whole
+                    // filledCount returns the number of cells with value 1 or more in the whole
                     // grid. The sand test below therefore gives one answer for the whole island:
                     // sand when (tiles.Length + tiles[0].Length - filled)^2 <= 20. A full 3x3 grid
                     // gives (6 - 9)^2 = 9, so it is sand. A full 5x5 grid gives (10 - 25)^2 = 225,
                     // so it is land.
-                    int emptyTiles = emptyCount(tiles);
+                    int filledTiles = filledCount(tiles);
 
                     // Neighbour order is up, right, down, left, upLeft, upRight, downRight,
                     // downLeft, and off-grid reads as empty. Some cells match none of the branches
@@ -185,7 +185,7 @@ public class TileSetter : MonoBehaviour
                     bool up = siblings[0] > 0, right = siblings[1] > 0, down = siblings[2] > 0, left = siblings[3] > 0, upLeft = siblings[4] > 0, upRight = siblings[5] > 0, downRight = siblings[6] > 0, downLeft = siblings[7] > 0;
 
                     // is it a sand tile or land
-                    bool isSandTile = (Mathf.Pow((tiles.Length + tiles[0].Length) - emptyTiles, 2) <= 20f);
+                    bool isSandTile = (Mathf.Pow((tiles.Length + tiles[0].Length) - filledTiles, 2) <= 20f);
                     
                     // lighting algorithm is brutal and purely hardcoded good luck when trying to decipher it
                     if (up && down && left && right) // check if a middle tile, all sides have tiles
@@ -476,11 +476,11 @@ public class TileSetter : MonoBehaviour
     }
 
     /// <summary>
-    /// Count how many empty tiles there are in our data.
+    /// Count how many filled tiles there are in our data.
     /// </summary>
     /// <param name="data"></param>
     /// <returns></returns>
-    private int emptyCount( byte[][] data )
+    private int filledCount( byte[][] data )
     {
         // Counts cells with value 1 or more.
         int count = 0;

@@ -150,7 +150,7 @@ public class EntityTests
         Tilemap walls = islands.Find("WallsLayer_9").GetComponent<Tilemap>();
         Assert.Equal(4, walls.tileCount);
         Assert.Equal("Wall5", walls.GetTile(new Vector3Int(0, 1, 0)).name);
-        TileSetter.instance.destoryTileSet(9);
+        TileSetter.instance.destroyTileSet(9);
         Assert.All(islands.Cast<Transform>(), t => Assert.False(t.gameObject.activeSelf));
 
         packets.send(g, (6, "Island", new object[] { "position", new[] { 2f, 2f }, "size", 4, "tiles", Enumerable.Repeat(true, 16).ToArray() }));

@@ -112,11 +112,11 @@ public class ProtocolTests
         using var stop = new CancellationTokenSource();
         List<byte[]> sent = Run.server(stop, filler.definitions(), bad);
         Run.until(() => { lock (sent) return sent.Any(m => m[0] == Networking.s_packetFinish); });
-        var recieved = (List<byte[]>)typeof(GameInstance).GetField("recievedPackets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        Assert.Equal(100, recieved.Count);
+        var received = (List<byte[]>)typeof(GameInstance).GetField("receivedPackets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.Equal(100, received.Count);
         var whole = new List<byte> { Networking.s_packetError };
-        whole.AddRange(BitConverter.GetBytes(recieved.Count));
-        foreach (byte[] packet in recieved)
+        whole.AddRange(BitConverter.GetBytes(received.Count));
+        foreach (byte[] packet in received)
             whole.AddRange(BitConverter.GetBytes(packet.Length).Concat(packet));
         Assert.Throws<NullReferenceException>(() => Networking.gi.nextFrame(bad.message()));
         Run.frames(5);
