@@ -185,7 +185,7 @@ public class TileSetter : MonoBehaviour
                     bool up = siblings[0] > 0, right = siblings[1] > 0, down = siblings[2] > 0, left = siblings[3] > 0, upLeft = siblings[4] > 0, upRight = siblings[5] > 0, downRight = siblings[6] > 0, downLeft = siblings[7] > 0;
 
                     // is it a sand tile or land
-                    bool isSandTile = (Mathf.Pow((tiles.Length + tiles[0].Length) - filledTiles, 2) <= 20f);
+                    bool isSandTile = (Mathf.Pow((tiles.Length + tiles[0].Length) - filledTiles, 2) <= sandToLandRatio);
                     
                     // lighting algorithm is brutal and purely hardcoded good luck when trying to decipher it
                     if (up && down && left && right) // check if a middle tile, all sides have tiles
